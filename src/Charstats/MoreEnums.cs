@@ -1,0 +1,23 @@
+namespace Charstats
+{
+    internal enum eFileType
+    {
+        Debug = 0,
+        Warnings,
+        XML,
+        /// <summary>
+        /// Counts the kinds above (3), so keep it last.
+        /// </summary>
+        nrOfTypes
+    };
+
+    public enum eSkillState
+    {
+        /// <summary>
+        /// Starts at 1, so a default 0 matches no state.
+        /// </summary>
+        Untrained = 1,
+        Trained = 2,
+        Specialized = 3
+    };
+}
