@@ -12,6 +12,7 @@ using MyClasses.MetaViewWrappers;
 using Decal.Interop.Core;
 using SON;
 using Timer=System.Windows.Forms.Timer;
+using Message=Decal.Adapter.Message;
 
 [WireUpBaseEvents, FriendlyName("Charstats")]
 public class PluginCore : PluginBase

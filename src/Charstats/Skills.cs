@@ -38,11 +38,11 @@ namespace Charstats
             m_Raised = raised;
             if (xp < 0)
             {
-                // Negative xp is mapped into a value above Int32.MaxValue held in the long; for
-                // example, xp = -1 gives remainder 2147483646 and m_Xp 4294967293. Adding a
+                // Negative xp is the unsigned 32-bit value the server sent, xp + 2^32, held in the
+                // long; for example, xp = -1 gives remainder 2147483646 and m_Xp 4294967295. Adding a
                 // negative xp to Int32.MaxValue cannot overflow.
                 int remainder = Int32.MaxValue + xp;
-                this.m_Xp = ((long)Int32.MaxValue + remainder);
+                this.m_Xp = ((long)Int32.MaxValue + remainder + 2);
             }
             else
             {
@@ -112,6 +112,19 @@ namespace Charstats
                 }                
             }            
             m_Skills[(int)newSkillState - 1].Add(id, skill);
+        }
+
+        /// <summary>
+        /// The skill in whichever level holds it, or null.
+        /// </summary>
+        public SkillData GetSkill(int id)
+        {
+            foreach (Dictionary<int, SkillData> dict in m_Skills)
+            {
+                if (dict.ContainsKey(id))
+                    return dict[id];
+            }
+            return null;
         }
 
         public String GetSkills(eSkillState skillstate)

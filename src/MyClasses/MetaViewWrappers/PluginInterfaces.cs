@@ -6,10 +6,25 @@ namespace MyClasses.MetaViewWrappers
 
     #region IList
 
+    /// <summary>
+    /// A list of rows, each holding one cell a column
+    /// </summary>
+    internal interface IList
+        : IControl
+    {
+        void Clear();
+        IListRow AddRow();
+    }
+
     internal interface IListCell
     {
         bool Clickable { get; }
         event dClickedList Click;
+        System.Drawing.Color Color { get; set; }
+        /// <summary>
+        /// The index is the sub-value of the cell; 0 is its text.
+        /// </summary>
+        object this[int subval] { get; set; }
     }
 
     /// <summary>
