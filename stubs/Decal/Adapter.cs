@@ -15,8 +15,7 @@ namespace Decal.Adapter
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class FriendlyNameAttribute : Attribute
     {
-        public FriendlyNameAttribute(string name) { Name = name; }
-        public string Name { get; private set; }
+        public FriendlyNameAttribute(string name) { }
     }
 
     public abstract class PluginBase

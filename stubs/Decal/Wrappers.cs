@@ -113,7 +113,6 @@ namespace Decal.Adapter.Wrappers
     public class View : IDisposable
     {
         public Dictionary<string, object> Controls { get; } = new Dictionary<string, object>();
-        public bool Disposed { get; private set; }
 
         public View(string xml)
         {
@@ -130,7 +129,6 @@ namespace Decal.Adapter.Wrappers
         public void Dispose()
         {
             Controls.Clear();
-            Disposed = true;
         }
     }
 

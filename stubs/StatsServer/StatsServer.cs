@@ -1,6 +1,8 @@
 // Stand-in for the stats website, which can't be had here: its Incoming.php and Calendar.php on
-// loopback, as ../../../shared/DESIGN.md's protocol says. It keeps the last record of each character
-// in memory and prints each request it takes.
+// loopback, form fields posted in UTF-8. Incoming.php: action=version answers the latest version,
+// action=update keeps the character's record and answers "Saved <name>.", action=logout answers
+// "Logged out <id>.". Calendar.php: server=<name> answers that server's events, "name<TAB>leader" a
+// line. Anything else gets status 400 and the reason. It prints each request it takes.
 // Usage: StatsServer <prefix, e.g. http://127.0.0.1:8080/> <latest version> <events file>
 using System;
 using System.Collections.Generic;

@@ -135,6 +135,19 @@ namespace Charstats.Tests
             }
         }
 
+        [Fact]
+        public void ShutdownReleasesTheViewAndTheDataWithoutErrors()
+        {
+            using (Plugin plugin = new Plugin().Login())
+            {
+                plugin.PluginCore.Unload();
+                Assert.Empty(plugin.PluginHost.View.Controls);
+                Assert.Null(Decorators.PlayerData);
+                Assert.Null(PluginCoreInfo.ChatOutputQueue);
+                Assert.Equal("", plugin.Read("Errors.log"));
+            }
+        }
+
         static string Rows(Plugin plugin)
         {
             return string.Join("|", plugin.EventList.Rows.Select(row => row[0].Text + " " + row[1].Text));
