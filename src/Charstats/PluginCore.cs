@@ -116,6 +116,20 @@ public class PluginCore : PluginBase
 
     private void destroyWorldFilter()
     {
+        base.Core.WorldFilter.ResetTrade -= this.WorldFilter_ResetTrade;
+        base.Core.WorldFilter.ReleaseObject -= this.WorldFilter_ReleaseObject;
+        base.Core.WorldFilter.ReleaseDone -= this.WorldFilter_ReleaseDone;
+        base.Core.WorldFilter.MoveObject -= this.WorldFilter_MoveObject;
+        base.Core.WorldFilter.FailToCompleteTrade -= this.WorldFilter_FailToCompleteTrade;
+        base.Core.WorldFilter.FailToAddTradeItem -= this.WorldFilter_FailToAddTradeItem;
+        base.Core.WorldFilter.EnterTrade -= this.WorldFilter_EnterTrade;
+        base.Core.WorldFilter.EndTrade -= this.WorldFilter_EndTrade;
+        base.Core.WorldFilter.DeclineTrade -= this.WorldFilter_DeclineTrade;
+        base.Core.WorldFilter.CreateObject -= this.WorldFilter_CreateObject;
+        base.Core.WorldFilter.ChangeObject -= this.WorldFilter_ChangeObject;
+        base.Core.WorldFilter.ApproachVendor -= this.WorldFilter_ApproachVendor;
+        base.Core.WorldFilter.AddTradeItem -= this.WorldFilter_AddTradeItem;
+        base.Core.WorldFilter.AcceptTrade -= this.WorldFilter_AcceptTrade;
     }
 
     private void initCharStats()
@@ -208,9 +222,9 @@ public class PluginCore : PluginBase
             try
             {
                 PluginCoreInfo.ChatOutputQueue.Enqueue("Charstats Started. There are currently " + base.Core.CharacterFilter.ServerPopulation + " players online on " + base.Core.CharacterFilter.Server + ".");
-                // The version check only ever asks the first upload path, so an empty path list
-                // makes this index throw; that exception is logged and rethrown by the catch
-                // below.
+                // The version check only ever asks the first upload path, and is skipped when there
+                // is none.
+                if (PluginCoreInfo.UploadPaths.Count > 0)
                 Decorators.PlayerData.RequestVersionNumber(PluginCoreInfo.UploadPaths[0], ((success, msg) =>
                 {
                     if (success)
@@ -462,14 +476,19 @@ public class PluginCore : PluginBase
         }
 
         // With no monarch record, an Id of 0 means the character heads its own allegiance and is
-        // stored as its own monarch; the patron check below does the same.
+        // stored as its own monarch; with no patron record, the patron is the monarch, or the
+        // character itself when it is the monarch.
         if (Decorators.PlayerData.Monarch.Id == 0)
         {
             Decorators.PlayerData.SetMonarch(base.Core.CharacterFilter.Name, Decorators.PlayerData.Gender,
                     Decorators.PlayerData.Race, Decorators.PlayerData.Rank, Decorators.PlayerData.Loyalty,
                     Decorators.PlayerData.Leadership, Decorators.PlayerData.Id);
         }
-        if (Decorators.PlayerData.Patron.Id == 0)
+        if (Decorators.PlayerData.Patron.Id == 0 && Decorators.PlayerData.Monarch.Id != Decorators.PlayerData.Id)
+        {
+            Decorators.PlayerData.Patron = Decorators.PlayerData.Monarch;
+        }
+        else if (Decorators.PlayerData.Patron.Id == 0)
         {
             Decorators.PlayerData.SetPatron(base.Core.CharacterFilter.Name, Decorators.PlayerData.Gender,
                 Decorators.PlayerData.Race, Decorators.PlayerData.Rank, Decorators.PlayerData.Loyalty,
@@ -694,9 +713,9 @@ public class PluginCore : PluginBase
         if (success && items != null && items.Count > 0)
         {
           Debug.LogDebug("Succeeded in fetching events.");
-          // The view list is cleared, but m_EventItems is only ever added to, so it grows with
-          // every refresh.
+          // The view list and m_EventItems are cleared together, so item i stays on row i + 1.
           MainView.EventList.Clear();
+          m_EventItems.Clear();
           IListRow header = MainView.EventList.AddRow();
           header[0].Color = System.Drawing.Color.White;
           header[0][0] = "Event";
@@ -888,9 +907,9 @@ public class PluginCore : PluginBase
             PluginCoreInfo.Setting = null;
             Debug.LogDebug("Filters and Data null.");
             Decorators.Destroy();
-            // If login never completed, MainTimer was never created, and this line throws before
-            // RemoveAll runs.
-            this.MainTimer.Stop();
+            // If login never completed, MainTimer was never created, and there is nothing to stop.
+            if (this.MainTimer != null)
+                this.MainTimer.Stop();
             this.MainTimer = null;
             this.m_TimerContainer.RemoveAll();
         }

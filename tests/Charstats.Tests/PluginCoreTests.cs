@@ -90,7 +90,7 @@ namespace Charstats.Tests
         }
 
         [Fact]
-        public void ACharacterHeadingItsAllegianceIsItsOwnMonarchAndPatron()
+        public void ACharacterHeadingItsAllegianceIsItsOwnMonarchAndPatronAndTheMonarchPatronOfItsVassal()
         {
             Message allegiance = new Message(0xF7B0);
             allegiance.Set("event", 0x20).Set("allegianceSize", 1).Set("followers", 1).Set("allegianceName", "Rivendell")
@@ -99,6 +99,12 @@ namespace Charstats.Tests
             {
                 Assert.Equal("Arwen:2:3:4:55:110:50001", Decorators.PlayerData.Monarch.GetSendable());
                 Assert.Equal("Arwen:2:3:4:55:110:50001", Decorators.PlayerData.Patron.GetSendable());
+            }
+            allegiance.Set("recordCount", 2).Set("records", new MessageStruct().Add(Host.Record("Elrond", 0, 100))
+                .Add(Host.Record("Arwen", 100, Host.CharacterId)));
+            using (Plugin plugin = new Plugin().Login(allegiance))
+            {
+                Assert.Equal("Elrond:1:1:2:30:40:100", Decorators.PlayerData.Patron.GetSendable());
             }
         }
 
