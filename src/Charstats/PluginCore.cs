@@ -258,8 +258,8 @@ public class PluginCore : PluginBase
                 if (File.Exists(base.Path + "/Characters/" + base.Core.CharacterFilter.Id + base.Core.CharacterFilter.Server + ".set"))
                 {
                     Debug.LogDebug("File exist. Reading...");
-                    PluginCoreInfo.Setting.Read(string.Concat(
-                        new object[] { base.Path, "/Characters/", base.Core.CharacterFilter.Id, base.Core.CharacterFilter.Server, ".set" }));
+                    PluginCoreInfo.Setting.Read(
+                        base.Path + "/Characters/" + base.Core.CharacterFilter.Id + base.Core.CharacterFilter.Server + ".set");
                 }
                 else
                 {
@@ -502,43 +502,43 @@ public class PluginCore : PluginBase
         MessageStruct ints = propertyStruct.Struct("dwords");
         // The counts are read as short values, so a list of more than 32767 entries would overflow
         // the counter.
-        for (short i = 0; i < propertyStruct.Value<short>("dwordCount"); i = (short) (i + 1))
+        for (short i = 0; i < propertyStruct.Value<short>("dwordCount"); i++)
         {
-            int key = ints.Struct((int) i).Value<int>("key");
-            int integer = ints.Struct((int) i).Value<int>("value");
-            this.CharacterDwordUpdate(key, integer);
+            int key = ints.Struct(i).Value<int>("key");
+            int value = ints.Struct(i).Value<int>("value");
+            this.CharacterDwordUpdate(key, value);
         }
         MessageStruct longs = propertyStruct.Struct("qwords");
-        for (short i = 0; i < propertyStruct.Value<short>("qwordCount"); i = (short)(i + 1))
+        for (short i = 0; i < propertyStruct.Value<short>("qwordCount"); i++)
         {
-            int key = longs.Struct((int) i).Value<int>("key");
-            long Long = longs.Struct((int) i).Value<long>("value");
-            this.CharacterQwordUpdate(key, Long);
+            int key = longs.Struct(i).Value<int>("key");
+            long value = longs.Struct(i).Value<long>("value");
+            this.CharacterQwordUpdate(key, value);
         }
         MessageStruct strings = propertyStruct.Struct("strings");
-        for (short i = 0; i < propertyStruct.Value<short>("stringCount"); i = (short) (i + 1))
+        for (short i = 0; i < propertyStruct.Value<short>("stringCount"); i++)
         {
-            int key = strings.Struct((int) i).Value<int>("key");
-            string str = strings.Struct((int) i).Value<string>("value");
-            this.CharacterStringUpdate(key, str);
+            int key = strings.Struct(i).Value<int>("key");
+            string value = strings.Struct(i).Value<string>("value");
+            this.CharacterStringUpdate(key, value);
         }
     }
 
-    private void CharacterSkillSetup(MessageStruct vectorstruct)
+    private void CharacterSkillSetup(MessageStruct vectorStruct)
     {
-        MessageStruct vStruct = vectorstruct.Struct("skills");
+        MessageStruct skills = vectorStruct.Struct("skills");
         // The skill count is sent as a short and then widened to int for the loop.
-        int count = vectorstruct.Value<short>("skillCount");
+        int count = vectorStruct.Value<short>("skillCount");
 
         for (int i = 0; i < count; i++)
         {
-            int key = vStruct.Struct(i).Value<int>("key");
-            MessageStruct struct3 = vStruct.Struct(i).Struct("value");
+            int key = skills.Struct(i).Value<int>("key");
+            MessageStruct skillStruct = skills.Struct(i).Struct("value");
 
-            short raised = struct3.Value<short>("raised");
-            int state = struct3.Value<int>("state");
-            int bonus = struct3.Value<int>("bonus");
-            int xp = struct3.Value<int>("xp");
+            short raised = skillStruct.Value<short>("raised");
+            int state = skillStruct.Value<int>("state");
+            int bonus = skillStruct.Value<int>("bonus");
+            int xp = skillStruct.Value<int>("xp");
 
             // The raw state integer is cast to eSkillState without a range check, and UpdateSkill
             // receives whatever the server sent.
@@ -548,12 +548,12 @@ public class PluginCore : PluginBase
 
     private void UpdateSkill(Message message)
     {
-        MessageStruct struct2 = message.Struct("value");
+        MessageStruct skillStruct = message.Struct("value");
         int key = message.Value<int>("key");
-        short raised = struct2.Value<short>("raised");
-        int state = struct2.Value<int>("state");
-        int xp = struct2.Value<int>("xp");
-        int bonus = struct2.Value<int>("bonus");
+        short raised = skillStruct.Value<short>("raised");
+        int state = skillStruct.Value<int>("state");
+        int xp = skillStruct.Value<int>("xp");
+        int bonus = skillStruct.Value<int>("bonus");
 
         Decorators.PlayerData.Skills.UpdateSkill((eSkillState)state, new SkillData(key, raised, xp, bonus));
     }
