@@ -19,7 +19,7 @@ namespace Charstats
 
         public static void LogError(Exception exception)
         {
-            Write(eFileType.Debug, exception.ToString());
+            Write(eFileType.Errors, exception.ToString());
         }
 
         public static void LogString(string message)
@@ -29,17 +29,17 @@ namespace Charstats
 
         public static void LogDebug(string message)
         {
-            Write(eFileType.XML, message);
+            Write(eFileType.FullLog, message);
         }
 
         private static void Write(eFileType type, string message)
         {
             string line = DateTime.Now.ToString("s") + " " + message + Environment.NewLine;
-            if (type != eFileType.XML)
+            if (type != eFileType.FullLog)
             {
                 File.AppendAllText(PluginCoreInfo.DebugFiles[(int)type], line);
             }
-            File.AppendAllText(PluginCoreInfo.DebugFiles[(int)eFileType.XML], line);
+            File.AppendAllText(PluginCoreInfo.DebugFiles[(int)eFileType.FullLog], line);
         }
     }
 }

@@ -2,9 +2,9 @@ namespace Charstats
 {
     internal enum eFileType
     {
-        Debug = 0,
+        Errors = 0,
         Warnings,
-        XML,
+        FullLog,
         /// <summary>
         /// Counts the kinds above (3), so keep it last.
         /// </summary>

@@ -664,9 +664,9 @@ public class PluginCore : PluginBase
         // updates write to it as soon as dispatch is live.
         DataContainer.Create();
         this.m_TimerContainer = new MyTimer();
-        PluginCoreInfo.DebugFiles[0] = base.Path + "/Errors.log";
-        PluginCoreInfo.DebugFiles[1] = base.Path + "/Warnings.log";
-        PluginCoreInfo.DebugFiles[2] = base.Path + "/FullLog.log";
+        PluginCoreInfo.DebugFiles[(int)eFileType.Errors] = base.Path + "/Errors.log";
+        PluginCoreInfo.DebugFiles[(int)eFileType.Warnings] = base.Path + "/Warnings.log";
+        PluginCoreInfo.DebugFiles[(int)eFileType.FullLog] = base.Path + "/FullLog.log";
         SON.Debug.m_File = base.Path + "/Debug.xml";
         Debug.ClearFiles();
         try
