@@ -8,7 +8,7 @@ using Xunit;
 namespace Charstats.Tests
 {
     /// <summary>
-    /// The jobs, through PluginCore as Decal loads it.
+    /// What the plug-in does, through PluginCore as Decal loads it.
     /// </summary>
     public class PluginCoreTests
     {
